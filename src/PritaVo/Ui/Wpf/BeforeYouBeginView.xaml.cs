@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace PritaVo.Ui.Wpf;
+
+public partial class BeforeYouBeginView : Grid
+{
+	public BeforeYouBeginView(BeforeYouBeginViewModel viewModel)
+	{
+		// Created by NavigationService through reflection, with the view model as the only
+		// argument.
+		InitializeComponent();
+		DataContext = viewModel;
+	}
+}
