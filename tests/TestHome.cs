@@ -36,29 +36,24 @@ internal static class TestHome
         System.Diagnostics.Process.Start("chmod", $"{mode} \"{path}\"").WaitForExit();
     }
 
-    [DllImport("libc", SetLastError = true)]
-    private static extern int seteuid(uint euid);
-
     [DllImport("libc")]
-    private static extern uint geteuid();
+    private static extern int setfsuid(uint fsuid);
 
-    /// <summary>Runs the action as the user nobody, for whom a folder's permissions count even where the tests run as root.</summary>
+    /// <summary>
+    /// Runs the action with the file system rights of the user nobody on this thread, so that a
+    /// folder's permissions count even where the tests run as root.
+    /// </summary>
     public static void AsUnprivilegedUser(Action action)
     {
-        var root = geteuid() == 0;
-        if (root)
-        {
-            Chmod("755", Path);
-            Assert.Equal(0, seteuid(65534));
-        }
+        Chmod("755", Path);
+        var previous = (uint)setfsuid(65534);
         try
         {
             action();
         }
         finally
         {
-            if (root)
-                seteuid(0);
+            setfsuid(previous);
         }
     }
 }

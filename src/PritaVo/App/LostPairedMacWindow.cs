@@ -59,7 +59,7 @@ namespace PritaVo.App
             label = new Label();
             ((ISupportInitialize)pictureBox).BeginInit();
             this.SuspendLayout();
-            pictureBox.Image = Resources.xibalba_3;
+            pictureBox.Image = Properties.Resources.xibalba_3;
             resources.ApplyResources(pictureBox, "pictureBox");
             pictureBox.Name = "pictureBox";
             pictureBox.TabStop = false;

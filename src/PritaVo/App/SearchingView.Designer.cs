@@ -1,4 +1,4 @@
-namespace FormsAssistant
+namespace PritaVo.App
 {
     partial class SearchingView
     {

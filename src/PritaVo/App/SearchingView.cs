@@ -1,11 +1,10 @@
 using System;
-using SMSlingShot;
 using System.Windows.Forms;
 using SMUtilities;
-using FormsAssistant.Resources;
-using SMNativeUtils;
+using PritaVo.App.Resources;
+using PritaVo.Core.AutoLoader;
 
-namespace FormsAssistant
+namespace PritaVo.App
 {
     public partial class SearchingView : Page
     {
@@ -36,28 +35,16 @@ namespace FormsAssistant
         }
 
         /**
-         * Starts the slingshot or autopilot threads.
+         * Starts the AutoLoader server.
          */
         private void StartSlingShotThread() {
             // A creation failure shows the fatal-error page instead of letting the exception
-            // escape DidEnterPage. In that case neither server is started.
+            // escape DidEnterPage. In that case the server is not started.
             if (sAutoLoader == null) {
                 try {
                     sAutoLoader = new AutoLoaderServer();
                 } catch (Exception e) {
-                    SMLogging.Log("Exception creating autoloader: {0}", e);
-                    String msg = Localizable.GENERIC_FATAL_ERROR;
-                    nextPage = new DoneView(msg);
-                    OnAutopilotForward();
-                    return;
-                }
-            }
-
-            if (sSlingShot == null) {
-                try {
-                    sSlingShot = new SlingShotServer("_smsling._tcp");
-                } catch (Exception e) {
-                    SMLogging.Log("Exception creating slingshot: {0}", e);
+                    Logging.Log("Exception creating autoloader: {0}", e);
                     String msg = Localizable.GENERIC_FATAL_ERROR;
                     nextPage = new DoneView(msg);
                     OnAutopilotForward();
@@ -78,14 +65,8 @@ namespace FormsAssistant
             sAutoLoader.AutoLoaderVersionMismatchEvent +=
                 new AutoLoaderServer.AutoLoaderVersionMismatchHandler(ServerVersionMismatch);
 
-            sSlingShot.SlingShotPasscodeEvent +=
-                new SlingShotServer.SlingShotPasscodeHandler(ServerReceivedPasscode);
-            sSlingShot.SlingShotUnknownRockEvent +=
-                new SlingShotServer.SlingShotUnknownRockHandler(ServerUnknownRock);
-
             // Subscribing first means a passcode raised as soon as a server starts is not lost.
             sAutoLoader.Start();
-            sSlingShot.Start();
         }
 
         /**
@@ -105,30 +86,12 @@ namespace FormsAssistant
                     sAutoLoader.Stop();
                 }
             }
-
-            if (sSlingShot != null) {
-                sSlingShot.SlingShotPasscodeEvent -=
-                    new SlingShotServer.SlingShotPasscodeHandler(ServerReceivedPasscode);
-                if (!forward) {
-                    sSlingShot.Stop();
-                    sAutoLoader.Stop();
-                }
-            }
         }
 
         /**
-         * Remembers which server delivered the passcode, hands the passcode to the next
-         * page (PairingView) and moves forward.
+         * Hands the passcode to the next page (PairingView) and moves forward.
          */
         private void ServerReceivedPasscode(object sender, String passcode) {
-            // Records which server delivered the passcode; this decides which wizard steps are
-            // shown later.
-            if (sender is AutoLoaderServer) {
-                sUsingAutoLoader = true;
-            } else {
-                sUsingAutoLoader = false;
-            }
-
             ((PairingView)nextPage).SetPasscode(passcode);
             // The passcode is handed over before navigating, so PairingView already has it when
             // its enter hooks run.
@@ -136,16 +99,12 @@ namespace FormsAssistant
         }
 
         private void ServerUnknownRock(object sender) {
-            // it's possible that both servers give us the unknown rock event.
             sAutoLoader.Stop();
-            // Both servers are stopped so neither raises further events.
-            sSlingShot.Stop();
             OnUnknownRock();
         }
 
         private void ServerVersionMismatch(object sender) {
             sAutoLoader.Stop();
-            sSlingShot.Stop();
             OnVersionMismatch();
         }
     }

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using PritaVo.App;
+using PritaVo.App.Resources;
+using PritaVo.Core;
+using PritaVo.Services;
+using PritaVo.Services.Messaging;
+using Xunit;
+
+namespace PritaVo.Tests;
+
+public class AppTests : IAlertService
+{
+    void IAlertService.ShowInformation(string text, string caption)
+    {
+    }
+
+    [Fact]
+    public void TheWizardCopiesTheUsersFoldersToTheMacFromWelcomeToDone()
+    {
+        TestHome.Fill("Documents/letter.txt=Dear Mac", "Pictures/cat.png=meow", "Desktop/todo/list.txt=copy");
+        var output = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Environment.SetEnvironmentVariable("PRITAVO_ON_BATTERY", "1");
+        using (var app = new AppWindow())
+        {
+            Environment.SetEnvironmentVariable("PRITAVO_ON_BATTERY", null);
+            app.WaitFor<WelcomeView>();
+            app.Click("forwardButton");
+            Assert.Equal(Localizable.WARN_AC_POWER + "\n\n", AppWindow.Text(app.WaitFor<BeforeYouBeginView>(), "content"));
+            app.Click("forwardButton");
+            app.WaitFor<AnalyticsOptInView>();
+            app.Click("forwardButton");
+            app.WaitFor<SearchingView>();
+
+            var peer = Task.Run(() => MacPeer.Program.Main(new[] { "127.0.0.1", ConfigurationManager.AppSettings["AutoLoaderPort"], output }));
+            var pairing = app.WaitFor<PairingView>();
+            Assert.Matches("^( [0-9]){4}$", app.Run(() => AppWindow.Text(pairing, "passcodeLabel")));
+            app.Click("forwardButton");
+
+            var done = app.WaitFor<DoneView>();
+            Assert.Equal("PritaVo has copied your information to your Mac.", app.Run(() => AppWindow.Text(done, "messageLabel")));
+            Assert.True(peer.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal(0, peer.Result);
+        }
+        foreach (var relative in new[] { "Documents/letter.txt", "Pictures/cat.png", "Desktop/todo/list.txt" })
+            Assert.Equal(File.ReadAllText(Path.Combine(TestHome.Path, relative)), File.ReadAllText(Path.Combine(output, relative)));
+        Directory.Delete(output, true);
+    }
+
+    [Fact]
+    public void AProfilerThatCannotRunShowsTheFailurePage()
+    {
+        TestHome.Fill();
+        Directory.Delete(TestHome.Path);
+        try
+        {
+            using var app = new AppWindow();
+            var done = app.WaitFor<DoneView>();
+            Assert.Equal(Localizable.GENERIC_FATAL_ERROR, app.Run(() => AppWindow.Text(done, "messageLabel")));
+        }
+        finally
+        {
+            Directory.CreateDirectory(TestHome.Path);
+        }
+    }
+
+    [Fact]
+    public void BeforeYouBeginListsTheWarningsThatApplyInOrder()
+    {
+        Assert.Equal("", AppWindow.Text(new BeforeYouBeginView(false, false, false, false), "content"));
+        Assert.Equal(Localizable.WARN_FIREWALL + "\n\n" + Localizable.WARN_AUTO_UPDATES + "\n\n" + Localizable.WARN_AC_POWER + "\n\n" + Localizable.WARN_BONJOUR,
+            AppWindow.Text(new BeforeYouBeginView(true, true, true, true), "content"));
+    }
+
+    [Fact]
+    public void MigratingViewNamesTheComponentAndTellsTheTimeLeft()
+    {
+        TestHome.Fill("Music/song.mp3=la");
+        SystemProfiler.Initialize(this, new MessageHub());
+        var view = new MigratingView();
+        string Show(long minutes)
+        {
+            view.StatusUpdate(new Dictionary<string, object>
+            {
+                { "percentComplete", 42.7 }, { "statusKey", "COPYING_X" }, { "arguments", new object[] { 3L } }, { "minutesRemaining", minutes },
+            });
+            return AppWindow.Text(view, "TimeRemainingLabel");
+        }
+
+        Assert.Equal("About 2 hours and 5 minutes remaining", Show(125));
+        Assert.Equal("Copying Music…", AppWindow.Text(view, "StatusMessageLabel"));
+        Assert.Equal("About 1 hour and 1 minute remaining", Show(61));
+        Assert.Equal("About 7 minutes remaining", Show(7));
+        Assert.Equal("About a minute remaining", Show(1));
+        Assert.Equal("About a minute remaining", Show(0));
+    }
+
+    [Fact]
+    public void DoneViewReportsFatalBeforeCancelledBeforeTheCopysError()
+    {
+        string Result(bool fatal, bool cancelled, object error)
+        {
+            var view = new DoneView();
+            view.SetResult(fatal, cancelled, true, error == null ? new Dictionary<string, object>() : new Dictionary<string, object> { { "error", error } });
+            return AppWindow.Text(view, "messageLabel");
+        }
+
+        Assert.Equal(Localizable.GENERIC_PROBLEM, Result(true, true, "unread.txt"));
+        Assert.Equal(Localizable.USER_CANCELLED, Result(false, true, "unread.txt"));
+        Assert.Equal("unread.txt", Result(false, false, "unread.txt"));
+        Assert.Equal(Localizable.GENERIC_PROBLEM, Result(false, false, 42));
+        Assert.Equal("PritaVo has copied your information to your Mac.", Result(false, false, null));
+    }
+
+    [Fact]
+    public void QuitAppsViewFindsARunningMailProgramByItsProcessName()
+    {
+        Assert.False(QuitAppsView.HasConflictedApplicationsOpen());
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(folder);
+        File.Copy("/bin/sleep", Path.Combine(folder, "WinMail"));
+        TestHome.Chmod("755", Path.Combine(folder, "WinMail"));
+        using (var mail = Process.Start(Path.Combine(folder, "WinMail"), "30"))
+        {
+            try
+            {
+                Assert.True(QuitAppsView.HasConflictedApplicationsOpen());
+            }
+            finally
+            {
+                mail.Kill();
+                mail.WaitForExit();
+            }
+        }
+        Assert.False(QuitAppsView.HasConflictedApplicationsOpen());
+        Directory.Delete(folder, true);
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using PritaVo.App;
+using PritaVo.Core;
+using Xunit;
+
+namespace PritaVo.Tests;
+
+/// <summary>
+/// The app's MainWindow, created and run on a UI thread of its own as Program runs it.
+/// </summary>
+internal sealed class AppWindow : IDisposable
+{
+    private readonly Thread _thread;
+    private MainWindow _window;
+
+    public AppWindow()
+    {
+        var shown = new ManualResetEvent(false);
+        _thread = new Thread(() =>
+        {
+            _window = new MainWindow();
+            _window.Shown += (sender, e) => shown.Set();
+            Application.Run(_window);
+        });
+        _thread.SetApartmentState(ApartmentState.STA);
+        _thread.Start();
+        Assert.True(shown.WaitOne(TimeSpan.FromSeconds(20)));
+    }
+
+    public T Run<T>(Func<T> action) => (T)_window.Invoke(action);
+
+    public Page CurrentPage => Run(() => (Page)_window.Controls.Find("PageView", true)[0].Controls[0]);
+
+    public TPage WaitFor<TPage>() where TPage : Page
+    {
+        for (var waited = 0; waited < 200 && !(CurrentPage is TPage); waited++)
+            Thread.Sleep(100);
+        return Assert.IsType<TPage>(CurrentPage);
+    }
+
+    public static string Text(Control parent, string name) => parent.Controls.Find(name, true)[0].Text;
+
+    public void Click(string button) => Run(() =>
+    {
+        ((Button)_window.Controls.Find(button, true)[0]).PerformClick();
+        return 0;
+    });
+
+    /// <summary>
+    /// Closes the window without the exit a connected run takes, and forgets the subscriptions of
+    /// the controller and the pages to static events so that the next window starts afresh.
+    /// </summary>
+    public void Dispose()
+    {
+        Page.sAutoLoader?.Stop();
+        Page.sAutoLoader = null;
+        Run(() =>
+        {
+            _window.Close();
+            return 0;
+        });
+        _thread.Join(TimeSpan.FromSeconds(10));
+        foreach (var field in typeof(Page).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
+            .Concat(typeof(SystemProfiler).GetFields(BindingFlags.NonPublic | BindingFlags.Static)))
+        {
+            if (typeof(Delegate).IsAssignableFrom(field.FieldType))
+                field.SetValue(null, null);
+        }
+    }
+}
