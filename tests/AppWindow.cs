@@ -33,7 +33,7 @@ internal sealed class AppWindow : IDisposable
 
     public T Run<T>(Func<T> action) => (T)_window.Invoke(action);
 
-    public Page CurrentPage => Run(() => (Page)_window.Controls.Find("PageView", true)[0].Controls[0]);
+    public Page CurrentPage => Run(() => _window.Controls.Find("PageView", true)[0].Controls.OfType<Page>().FirstOrDefault());
 
     public TPage WaitFor<TPage>() where TPage : Page
     {

@@ -4,6 +4,8 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using PritaVo.App;
+using PritaVo.App.Resources;
 using PritaVo.Core;
 using PritaVo.Core.AutoLoader;
 using PritaVo.Services;
@@ -138,12 +140,24 @@ public class AutoLoaderServerTests : IAlertService, IDisposable
     }
 
     [Fact]
-    public void ATrustedMacThatStaysAwayIsAFatalTimeout()
+    public void ATrustedMacThatStaysAwayIsAFatalTimeoutThatEndsOnTheFailurePage()
     {
-        Peer("--drop-after", "1", "--stay-away");
+        Page.sAutoLoader = _server;
+        var migrating = new MigratingView();
+        migrating.WillEnterPage(true);
+        _server.AutoLoaderFatalErrorEvent += (sender, e) => Record("page told");
+        try
+        {
+            Peer("--drop-after", "1", "--stay-away");
 
-        var events = EventsUntil("fatal TimeoutException");
-        Assert.DoesNotContain("finished", events);
-        Assert.True(Array.IndexOf(events, "reconnecting") >= 0);
+            var events = EventsUntil("page told");
+            Assert.DoesNotContain("finished", events);
+            Assert.True(Array.IndexOf(events, "reconnecting") >= 0);
+            Assert.Equal(Localizable.GENERIC_PROBLEM, AppWindow.Text(migrating.NextPage(), "messageLabel"));
+        }
+        finally
+        {
+            Page.sAutoLoader = null;
+        }
     }
 }

@@ -203,7 +203,7 @@ namespace PritaVo.App
         void server_FatalErrorEvent(object sender, Exception e)
         {
             Logging.Log("Slingshot fatal error: {0}", e);
-            StatusUpdate(new Dictionary<string, object>() { { "fatal", true } });
+            server_StatusUpdate(sender, new Dictionary<string, object>() { { "fatal", true } });
         }
 
         protected override void Dispose(bool disposing)
