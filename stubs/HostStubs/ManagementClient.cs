@@ -11,7 +11,7 @@ namespace PritaVo.Core
         /// <summary>
         /// Runs a WQL query in a WMI namespace and returns one property bag per object found.
         /// </summary>
-        public virtual IEnumerable<IDictionary<string, object>> Query(string scope, string query)
+        public IEnumerable<IDictionary<string, object>> Query(string scope, string query)
         {
             var results = new List<IDictionary<string, object>>();
             if (scope != @"root\SecurityCenter2" || query.IndexOf("FirewallProduct", StringComparison.OrdinalIgnoreCase) < 0)
