@@ -52,6 +52,32 @@ public class AppTests : IAlertService
         Directory.Delete(output, true);
     }
 
+    [Theory]
+    [InlineData("PritaVo has copied your information to your Mac.")]
+    [InlineData("There was a problem copying your information to your Mac.", "--stay-away")]
+    public void TheWindowCanBeUsedAgainAfterTheReconnectingDialogGoesByItself(string result, params string[] stayAway)
+    {
+        TestHome.Fill("Music/one.mp3=la", "Music/two.mp3=la la");
+        var output = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        using (var app = new AppWindow())
+        {
+            app.WaitFor<WelcomeView>();
+            app.Click("forwardButton");
+            app.WaitFor<AnalyticsOptInView>();
+            app.Click("forwardButton");
+            app.WaitFor<SearchingView>();
+            var peer = Task.Run(() => MacPeer.Program.Main(new[] { "127.0.0.1", ConfigurationManager.AppSettings["AutoLoaderPort"], output, "--drop-after", "1" }.Concat(stayAway).ToArray()));
+            app.WaitFor<PairingView>();
+            app.Click("forwardButton");
+
+            var done = app.WaitFor<DoneView>();
+            Assert.Equal(result, app.Run(() => AppWindow.Text(done, "messageLabel")));
+            Assert.True(app.Enabled);
+            Assert.Equal(0, peer.Result);
+        }
+        Directory.Delete(output, true);
+    }
+
     [Fact]
     public void AProfilerThatCannotRunShowsTheFailurePage()
     {

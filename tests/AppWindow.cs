@@ -33,6 +33,8 @@ internal sealed class AppWindow : IDisposable
 
     public T Run<T>(Func<T> action) => (T)_window.Invoke(action);
 
+    public bool Enabled => Run(() => _window.Enabled);
+
     public Page CurrentPage => Run(() => _window.Controls.Find("PageView", true)[0].Controls.OfType<Page>().FirstOrDefault());
 
     public TPage WaitFor<TPage>() where TPage : Page

@@ -121,11 +121,14 @@ public class AutoLoaderServerTests : IAlertService, IDisposable
     }
 
     [Fact]
-    public void AMacThatCancelsEndsTheCopy()
+    public void AMacThatCancelsDuringTheCopyEndsIt()
     {
-        Peer("--cancel");
+        Assert.Equal(0, Peer("--cancel"));
 
-        Assert.Equal(new[] { "passcode 4", "cancelled" }, EventsUntil("cancelled"));
+        var events = EventsUntil("cancelled");
+        Assert.Equal(new[] { "passcode 4", "started" }, events.Take(2));
+        Assert.Equal("cancelled", events.Last());
+        Assert.DoesNotContain("finished", events);
     }
 
     [Fact]

@@ -7,8 +7,8 @@
 // It prints and sends a passcode, waits to be trusted, prints the components, picks them all and
 // writes the files it receives under the output folder, keeping their relative paths, then confirms.
 // The options take the server's other branches: another protocol version, leaving before being
-// trusted, cancelling instead of starting, and dropping the connection once after N files, coming
-// back at once or (--stay-away) not at all.
+// trusted, cancelling during the copy once the first file is received, and dropping the connection
+// once after N files, coming back at once or (--stay-away) not at all.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,13 +58,6 @@ namespace MacPeer
                 ids.Add(reader.ReadInt32());
                 Console.WriteLine($"Component {ids.Last()}: {reader.ReadString()}, {reader.ReadInt64()} bytes");
             }
-            if (options.Contains("--cancel"))
-            {
-                writer.Write(CancelMessage);
-                client.Close();
-                Console.WriteLine("Cancelled.");
-                return 0;
-            }
             writer.Write(StartMessage);
             writer.Write(ids.Count);
             ids.ForEach(writer.Write);
@@ -93,6 +86,21 @@ namespace MacPeer
                     File.WriteAllBytes(path, reader.ReadBytes((int)length));
                 }
                 received++;
+                if (options.Contains("--cancel"))
+                {
+                    writer.Write(CancelMessage);
+                    Console.WriteLine($"Cancelled after {received} files.");
+                    // Reads on until the PC closes the connection, so the Cancel is not lost to a reset.
+                    try
+                    {
+                        client.GetStream().CopyTo(Stream.Null);
+                    }
+                    catch (IOException)
+                    {
+                    }
+                    client.Close();
+                    return 0;
+                }
                 if (received == dropAfter)
                 {
                     client.Close();

@@ -431,11 +431,13 @@ public class MainWindowController {
 
 	/// <summary>
 	/// Clears m_modalForm so closing and later dialogs are no longer blocked.
+	/// Mono leaves the owner of a hidden modal dialog disabled, so the window is enabled again.
 	/// </summary>
 	private void CloseModalDialog() {
 		m_modalForm.Hide();
 		m_modalForm.Dispose();
 		m_modalForm = null;
+		m_window.Enabled = true;
 	}
 
 	private void _updatePCWindow_UpdateButtonClickedEvent(UpdatePCWindow sender) {
