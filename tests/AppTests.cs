@@ -78,6 +78,21 @@ public class AppTests : IAlertService
         Directory.Delete(output, true);
     }
 
+    [Theory]
+    [InlineData("auxiliaryButton", true)]
+    [InlineData("forwardButton", false)]
+    public void ACrashReachesTheCollectionServiceBeforeTheProcessEndsOnlyAfterAutomaticallySend(string button, bool reported)
+    {
+        TestHome.Fill("Documents/a.txt=a");
+        var log = Path.GetTempFileName();
+        var run = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PritaVo.Tests.exe")}\" {button}") { UseShellExecute = false };
+        run.EnvironmentVariables["PRITAVO_ANALYTICS_LOG"] = log;
+        using (var process = Process.Start(run))
+            Assert.True(process.WaitForExit(60000));
+        Assert.Equal(reported, File.ReadAllLines(log).Contains("exception type=System.InvalidOperationException fatal=True message=a crash"));
+        File.Delete(log);
+    }
+
     [Fact]
     public void AProfilerThatCannotRunShowsTheFailurePage()
     {

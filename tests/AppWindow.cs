@@ -31,6 +31,20 @@ internal sealed class AppWindow : IDisposable
         Assert.True(shown.WaitOne(TimeSpan.FromSeconds(20)));
     }
 
+    private AppWindow(MainWindow window) => _window = window;
+
+    /// <summary>The MainWindow that Program.Main opened in this process, once it takes calls.</summary>
+    public static AppWindow OpenedByProgram()
+    {
+        for (var waited = 0; waited < 200; waited++, Thread.Sleep(100))
+        {
+            var window = Application.OpenForms.OfType<MainWindow>().FirstOrDefault();
+            if (window != null && window.IsHandleCreated)
+                return new AppWindow(window);
+        }
+        throw new TimeoutException("PritaVo's window did not open.");
+    }
+
     public T Run<T>(Func<T> action) => (T)_window.Invoke(action);
 
     public bool Enabled => Run(() => _window.Enabled);

@@ -99,6 +99,8 @@ namespace PritaVo.App
         static void OnUnhandledException(object sender, UnhandledExceptionEventArgs args)
         {
             Client.SendEvents(Event.ForException((Exception)args.ExceptionObject));
+            // The process ends when this handler returns, so the hand-off is waited for here.
+            Client.WaitForCompletion();
         }
 
         /// <summary>
