@@ -159,7 +159,8 @@ namespace FormsAssistant {
 		}
 
 		private void InstallStatus(int percentComplete) {
-			Update(percentComplete);
+			// The plugin reports whole percents; Update takes a fraction.
+			Update(percentComplete / 100.0);
 		}
 
 		private void InstallFailed(string failureMessage) {

@@ -155,10 +155,10 @@ namespace FormsAssistant {
 
 		/* Called on the Main or Autopilot threads */
 		public void ShowModalDialog(Form modalDialog) {
-			// Marshals to the thread that created the dialog. Invoke and ShowDialog both block, so
-			// the caller waits until the dialog closes.
-			if (modalDialog.InvokeRequired) {
-				modalDialog.Invoke(new ShowModalDialogCallback(ShowModalDialogMain), new object[] { modalDialog });
+			// Marshals to this window's thread, since a new dialog has no handle to marshal with.
+			// Invoke and ShowDialog both block, so the caller waits until the dialog closes.
+			if (InvokeRequired) {
+				Invoke(new ShowModalDialogCallback(ShowModalDialogMain), new object[] { modalDialog });
 				return;
 			}
 			ShowModalDialogMain(modalDialog);

@@ -140,7 +140,7 @@ namespace FormsAssistant
             if(!_initThreadStarted)
             {
                 // Certificate and profiler setup run alongside the first pages. A failure there
-                // navigates from this background thread.
+                // navigates on the window's thread.
                 new Thread(new ThreadStart(InitializeAppThread)).Start();
                 _initThreadStarted = true;
             }
@@ -412,8 +412,15 @@ namespace FormsAssistant
                     msg = Localizable.LIBRARY_LOAD_ERROR;
                 }
                 Page done = new DoneView(msg);
-                // Runs on the background thread; DoPageTransition takes the controller lock.
-                GotoPage(done);
+                // The transition changes the window's controls, so it runs on the window's thread.
+                if (_window.InvokeRequired)
+                {
+                    _window.Invoke(new GotoPageDelegate(GotoPage), done);
+                }
+                else
+                {
+                    GotoPage(done);
+                }
             }
         }
 
@@ -474,9 +481,8 @@ namespace FormsAssistant
 
         private void TransferResumed()
         {
-            // Closes whatever dialog _modalForm holds, of any kind, and does nothing when no
-            // dialog is up.
-            if (_modalForm == null)
+            // Closes only the reconnecting dialog; any other dialog waits for its own buttons.
+            if (!(_modalForm is ReconnectingWindow))
             {
                 return;
             }
@@ -496,6 +502,7 @@ namespace FormsAssistant
         }
 
         private delegate void CloseModalDialogDelegate();
+        private delegate void GotoPageDelegate(Page newPage);
         
         private void UnknownRock()
         {
