@@ -94,6 +94,24 @@ public class AppTests : IAlertService
     }
 
     [Fact]
+    public void ADialogAskedForFromAnotherThreadShowsOnTheWindowsThread()
+    {
+        TestHome.Fill();
+        using var app = new AppWindow();
+        var dialog = new WarnOnQuitWindow();
+        var showing = Task.Run(() => app.ShowModalDialog(dialog));
+        for (var waited = 0; waited < 100 && !app.Run(() => dialog.Visible); waited++)
+            System.Threading.Thread.Sleep(100);
+        Assert.False(app.Run(() => dialog.InvokeRequired));
+        app.Run(() =>
+        {
+            dialog.Close();
+            return 0;
+        });
+        Assert.True(showing.Wait(TimeSpan.FromSeconds(10)));
+    }
+
+    [Fact]
     public void AProfilerThatCannotRunShowsTheFailurePage()
     {
         TestHome.Fill();

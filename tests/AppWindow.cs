@@ -47,6 +47,8 @@ internal sealed class AppWindow : IDisposable
 
     public T Run<T>(Func<T> action) => (T)_window.Invoke(action);
 
+    public void ShowModalDialog(Form dialog) => _window.ShowModalDialog(dialog);
+
     public bool Enabled => Run(() => _window.Enabled);
 
     public Page CurrentPage => Run(() => _window.Controls.Find("PageView", true)[0].Controls.OfType<Page>().FirstOrDefault());

@@ -489,9 +489,9 @@ namespace FormsAssistant
 
             SMLogging.Log("Dismissing reconnect modal...");
 
-            if (_modalForm.InvokeRequired)
+            if (_window.InvokeRequired)
             {
-                _modalForm.Invoke(
+                _window.Invoke(
                     new CloseModalDialogDelegate(CloseModalDialog)
                     );
             }
@@ -563,6 +563,10 @@ namespace FormsAssistant
         }
 
         private void CloseModalDialog() {
+            // A dialog button may have cleared or replaced _modalForm since TransferResumed looked.
+            if (!(_modalForm is ReconnectingWindow)) {
+                return;
+            }
             // Clearing the field lets window close requests and new interruption dialogs through
             // again.
             _modalForm.Hide();

@@ -70,6 +70,8 @@ public class CustomizingView : Page
         sAutoLoader.AutoLoaderStatusUpdateEvent -= server_StatusUpdate;
         sAutoLoader.AutoLoaderReconnectingEvent -= server_ReconnectingEvent;
         sAutoLoader.AutoLoaderReconnectedEvent -= server_ReconnectedEvent;
+        SystemProfiler.SizingComponentEvent -= SizingComponentEvent;
+        SystemProfiler.SystemProfileInitializedEvent -= SystemProfileInitialized;
     }
 
     private void server_StatusUpdate(object sender, Dictionary<string, object> dictionary)

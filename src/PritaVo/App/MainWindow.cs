@@ -111,10 +111,10 @@ namespace PritaVo.App
 
         public void ShowModalDialog(Form modalDialog)
         {
-            // The dialog's thread is checked, not this window's. ShowDialog blocks until the
-            // dialog closes.
-            if (modalDialog.InvokeRequired)
-                modalDialog.Invoke(new ShowModalDialogCallback(ShowModalDialogMain), modalDialog);
+            // This window's thread is checked, since a new dialog has no handle to marshal with.
+            // ShowDialog blocks until the dialog closes.
+            if (InvokeRequired)
+                Invoke(new ShowModalDialogCallback(ShowModalDialogMain), modalDialog);
             else
                 ShowModalDialogMain(modalDialog);
         }

@@ -28,6 +28,7 @@ public class MainWindowController {
 
 	private delegate void ShowModalDialogDelegate(MainWindow window, Form modalDialog);
 	private delegate void CloseModalDialogDelegate();
+	private delegate void GotoPageDelegate(Page newPage);
 
 	private int m_currentPageIndex;
 	private List<Page> m_pageStack;
@@ -329,8 +330,13 @@ public class MainWindowController {
 				
 				errorMessage = Localizable.LIBRARY_LOAD_ERROR;
 			}
-			// Called on this worker thread, not marshalled to the UI thread.
-			GotoPage(new DoneView(errorMessage));
+			// The transition changes the window's controls, so it runs on the window's thread.
+			if (m_window.InvokeRequired) {
+				m_window.Invoke(new GotoPageDelegate(GotoPage), new DoneView(errorMessage));
+			}
+			else {
+				GotoPage(new DoneView(errorMessage));
+			}
 		}
 	}
 
@@ -377,12 +383,13 @@ public class MainWindowController {
 	}
 
 	private void TransferResumed() {
-		if (m_modalForm == null) {
+		// Only the reconnecting dialog goes; any other dialog waits for its own buttons.
+		if (!(m_modalForm is ReconnectingWindow)) {
 			return;
 		}
 		Logging.Log("Dismissing reconnect modal...");
-		if (m_modalForm.InvokeRequired) {
-			m_modalForm.Invoke(new CloseModalDialogDelegate(CloseModalDialog));
+		if (m_window.InvokeRequired) {
+			m_window.Invoke(new CloseModalDialogDelegate(CloseModalDialog));
 		}
 		else {
 			CloseModalDialog();
@@ -432,8 +439,11 @@ public class MainWindowController {
 	/// <summary>
 	/// Clears m_modalForm so closing and later dialogs are no longer blocked.
 	/// Mono leaves the owner of a hidden modal dialog disabled, so the window is enabled again.
+	/// A dialog button may have cleared or replaced m_modalForm since TransferResumed looked.
 	/// </summary>
 	private void CloseModalDialog() {
+		if (!(m_modalForm is ReconnectingWindow))
+			return;
 		m_modalForm.Hide();
 		m_modalForm.Dispose();
 		m_modalForm = null;

@@ -87,6 +87,10 @@ namespace PritaVo.App
                     {
                     }
                 }
+                // Reported above, so the unhandled-exception handler is let go before the rethrow
+                // and only the hand-off is waited for.
+                AppDomain.CurrentDomain.UnhandledException -= OnUnhandledException;
+                Client.WaitForCompletion();
                 // Rethrowing with "throw e" resets the stack trace of the exception seen by
                 // callers; the original trace was already logged above.
                 throw e;

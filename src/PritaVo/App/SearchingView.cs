@@ -58,8 +58,8 @@ namespace PritaVo.App
 
             sAutoLoader.AutoLoaderPasscodeEvent +=
                 new AutoLoaderServer.AutoLoaderPasscodeHandler(ServerReceivedPasscode);
-            // Unlike the passcode handlers, these two are not removed in WillExitPage, so they
-            // keep firing after this page is left. Only the autoloader reports a version mismatch.
+            // Unlike the passcode handlers, these two are removed only when going back, so they
+            // keep firing after this page is left forward. Only the autoloader reports a version mismatch.
             sAutoLoader.AutoLoaderUnknownRockEvent +=
                 new AutoLoaderServer.AutoLoaderUnknownRockHandler(ServerUnknownRock);
             sAutoLoader.AutoLoaderVersionMismatchEvent +=
@@ -84,6 +84,10 @@ namespace PritaVo.App
                 // needed; going back stops them.
                 if (!forward) {
                     sAutoLoader.Stop();
+                    sAutoLoader.AutoLoaderUnknownRockEvent -=
+                        new AutoLoaderServer.AutoLoaderUnknownRockHandler(ServerUnknownRock);
+                    sAutoLoader.AutoLoaderVersionMismatchEvent -=
+                        new AutoLoaderServer.AutoLoaderVersionMismatchHandler(ServerVersionMismatch);
                 }
             }
         }
