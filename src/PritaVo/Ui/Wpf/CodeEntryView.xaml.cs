@@ -21,8 +21,9 @@ public partial class CodeEntryView : Grid
 
 		InitializeComponent();
 		CreateTextBoxes();
+		// The view model outlives this view, so its event is held only while the view is loaded.
 		Loaded += OnLoaded;
-		_viewModel.CodeReset += OnCodeReset;
+		Unloaded += OnUnloaded;
 	}
 
 	private void CreateTextBoxes()
@@ -100,7 +101,13 @@ public partial class CodeEntryView : Grid
 
 	private void OnLoaded(object sender, RoutedEventArgs e)
 	{
+		_viewModel.CodeReset += OnCodeReset;
 		FocusFirstDigit();
+	}
+
+	private void OnUnloaded(object sender, RoutedEventArgs e)
+	{
+		_viewModel.CodeReset -= OnCodeReset;
 	}
 
 	private void OnCodeReset(object sender, EventArgs e)
