@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using PritaVo.App;
 using PritaVo.App.Resources;
@@ -101,7 +102,7 @@ public class AppTests : IAlertService
         var dialog = new WarnOnQuitWindow();
         var showing = Task.Run(() => app.ShowModalDialog(dialog));
         for (var waited = 0; waited < 100 && !app.Run(() => dialog.Visible); waited++)
-            System.Threading.Thread.Sleep(100);
+            Thread.Sleep(100);
         Assert.False(app.Run(() => dialog.InvokeRequired));
         app.Run(() =>
         {

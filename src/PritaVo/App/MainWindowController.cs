@@ -330,12 +330,13 @@ public class MainWindowController {
 				
 				errorMessage = Localizable.LIBRARY_LOAD_ERROR;
 			}
+			var doneView = new DoneView(errorMessage);
 			// The transition changes the window's controls, so it runs on the window's thread.
 			if (m_window.InvokeRequired) {
-				m_window.Invoke(new GotoPageDelegate(GotoPage), new DoneView(errorMessage));
+				m_window.Invoke(new GotoPageDelegate(GotoPage), doneView);
 			}
 			else {
-				GotoPage(new DoneView(errorMessage));
+				GotoPage(doneView);
 			}
 		}
 	}

@@ -59,7 +59,8 @@ namespace PritaVo.App
             sAutoLoader.AutoLoaderPasscodeEvent +=
                 new AutoLoaderServer.AutoLoaderPasscodeHandler(ServerReceivedPasscode);
             // Unlike the passcode handlers, these two are removed only when going back, so they
-            // keep firing after this page is left forward. Only the autoloader reports a version mismatch.
+            // keep firing after this page is left forward. Only the autoloader reports a version
+            // mismatch.
             sAutoLoader.AutoLoaderUnknownRockEvent +=
                 new AutoLoaderServer.AutoLoaderUnknownRockHandler(ServerUnknownRock);
             sAutoLoader.AutoLoaderVersionMismatchEvent +=
