@@ -206,7 +206,7 @@ namespace FormsAssistant
                 // The process is killed only if the autoloader ever connected; otherwise the form
                 // closes normally.
                 if (Page.sAutoLoader.HasEverBeenConnected) {
-                    ___ExitNow();
+                    ExitNow();
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace FormsAssistant
          * Called from MainWindowClosing.
          * Clean up OutlookSupport stuff here...
          */
-        private void ___ExitNow() {
+        private void ExitNow() {
             // Outlook support is shut down first, then pending autoloader replies are awaited,
             // then the process is killed. Kill ends at once, so nothing placed after it runs.
             SMLogging.Log("-");
@@ -226,7 +226,7 @@ namespace FormsAssistant
             }
             // Wait until Mail* operations have send OK back to client before exiting
             if (Page.sAutoLoader != null) {
-                Page.sAutoLoader._JoinOnBigSSLV3BufferReversion();
+                Page.sAutoLoader.WaitForPendingWrites();
             }
                     
             Process.GetCurrentProcess().Kill();

@@ -140,7 +140,7 @@ public class AutoLoaderServer
     }
 
     /// <summary>Waits until what is being written to the Mac is written.</summary>
-    public void _JoinOnBigSSLV3BufferReversion()
+    public void WaitForPendingWrites()
     {
         var writer = _writer;
         if (writer != null)

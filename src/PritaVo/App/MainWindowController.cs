@@ -175,7 +175,7 @@ public class MainWindowController {
 			// The process is killed only after the loader has once been connected. Otherwise
 			// normal form shutdown goes on.
 			if (Page.sAutoLoader.HasEverBeenConnected) {
-				___ExitNow();
+				ExitNow();
 			}
 		}
 	}
@@ -184,7 +184,7 @@ public class MainWindowController {
     /// Closes MAPI and any shared OE manager and joins the loader before killing the process, so
     /// those are handled first.
     /// </summary>
-    private void ___ExitNow()
+    private void ExitNow()
     {
         Logging.Log("-");
 
@@ -193,7 +193,7 @@ public class MainWindowController {
             OEManager.SharedManager().Disconnect();
 
         if (Page.sAutoLoader != null) {
-            Page.sAutoLoader._JoinOnBigSSLV3BufferReversion();
+            Page.sAutoLoader.WaitForPendingWrites();
         }
 
         Process.GetCurrentProcess().Kill();
