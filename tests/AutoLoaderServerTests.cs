@@ -34,7 +34,7 @@ public class AutoLoaderServerTests : IAlertService, IDisposable
             if (_acceptPasscode)
                 _server.UserAcceptedPasscode(passcode);
         };
-        _server.AutoLoaderUnknownRockEvent += sender => Record("unknown rock");
+        _server.AutoLoaderUnknownDeviceEvent += sender => Record("unknown device");
         _server.AutoLoaderVersionMismatchEvent += sender => Record("version mismatch");
         _server.AutoLoaderLostUnauthenticatedClientEvent += sender => Record("lost");
         _server.AutoLoaderReconnectingEvent += sender => Record("reconnecting");
@@ -102,7 +102,7 @@ public class AutoLoaderServerTests : IAlertService, IDisposable
     }
 
     [Theory]
-    [InlineData("2", "unknown rock")]
+    [InlineData("2", "unknown device")]
     [InlineData("0", "version mismatch")]
     public void AMacOfAnotherProtocolVersionIsTurnedAway(string version, string expected)
     {

@@ -131,7 +131,7 @@ namespace FormsAssistant
             Page.PairingLostEvent += new Page.PairingLostHandler(PairingLost);
             Page.TransferInterruptedEvent += new Page.TransferInterruptedHandler(TransferInterrupted);
             Page.TransferResumedEvent += new Page.TransferResumedHandler(TransferResumed);
-            Page.UnknownRockEvent += new Page.UnknownRockHandler(UnknownRock);
+            Page.UnknownDeviceEvent += new Page.UnknownDeviceHandler(UnknownDevice);
             Page.VersionMismatchEvent += new Page.VersionMismatchHandler(VersionMismatch);
 
             // A null current page skips the exit hooks.
@@ -504,13 +504,13 @@ namespace FormsAssistant
         private delegate void CloseModalDialogDelegate();
         private delegate void GotoPageDelegate(Page newPage);
         
-        private void UnknownRock()
+        private void UnknownDevice()
         {
             //
             // Ya know, I think we get this call more than once under certain circumstances.
             // Let's not show the dialog twice.
             //
-            Page.UnknownRockEvent -= new Page.UnknownRockHandler(UnknownRock);
+            Page.UnknownDeviceEvent -= new Page.UnknownDeviceHandler(UnknownDevice);
             
             // client's too old to migrate; offer to send the user to the update page.
             UpdatePCWindow updatePcWindow = new UpdatePCWindow();

@@ -25,7 +25,7 @@ namespace FormsAssistant
         public static event PairingLostHandler         PairingLostEvent;
         public static event TransferInterruptedHandler TransferInterruptedEvent;
         public static event TransferResumedHandler     TransferResumedEvent;
-        public static event UnknownRockHandler         UnknownRockEvent;
+        public static event UnknownDeviceHandler       UnknownDeviceEvent;
         public static event VersionMismatchHandler     VersionMismatchEvent;
 
         /**
@@ -88,10 +88,10 @@ namespace FormsAssistant
         /**
          * Called by page instances when a catastrophic event occurs.
          */
-        protected void OnUnknownRock()
+        protected void OnUnknownDevice()
         {
-            if (UnknownRockEvent != null) {
-                UnknownRockEvent();
+            if (UnknownDeviceEvent != null) {
+                UnknownDeviceEvent();
             }
         }
         /**
@@ -283,7 +283,7 @@ namespace FormsAssistant
         /**
          * Called by the main window to inform the page that the connection is with an unknown device.
          */
-        public delegate void UnknownRockHandler();
+        public delegate void UnknownDeviceHandler();
         /**
          * Called by the main window to inform the page that version mismatch is found.
          */

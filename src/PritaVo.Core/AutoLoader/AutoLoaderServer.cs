@@ -36,8 +36,8 @@ public class AutoLoaderServer
 
     public delegate void AutoLoaderPasscodeHandler(object sender, string passcode);
     public event AutoLoaderPasscodeHandler AutoLoaderPasscodeEvent;
-    public delegate void AutoLoaderUnknownRockHandler(object sender);
-    public event AutoLoaderUnknownRockHandler AutoLoaderUnknownRockEvent;
+    public delegate void AutoLoaderUnknownDeviceHandler(object sender);
+    public event AutoLoaderUnknownDeviceHandler AutoLoaderUnknownDeviceEvent;
     public delegate void AutoLoaderVersionMismatchHandler(object sender);
     public event AutoLoaderVersionMismatchHandler AutoLoaderVersionMismatchEvent;
     public delegate void AutoLoaderLostUnauthenticatedClientHandler(object sender);
@@ -176,7 +176,7 @@ public class AutoLoaderServer
             Send(writer, w => { w.Write(HelloMessage); w.Write(ProtocolVersion); });
             if (version > ProtocolVersion)
             {
-                AutoLoaderUnknownRockEvent?.Invoke(this);
+                AutoLoaderUnknownDeviceEvent?.Invoke(this);
                 return;
             }
             if (version < ProtocolVersion)

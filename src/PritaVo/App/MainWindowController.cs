@@ -118,7 +118,7 @@ public class MainWindowController {
 		Page.PairingLostEvent += PairingLost;
 		Page.TransferInterruptedEvent += TransferInterrupted;
 		Page.TransferResumedEvent += TransferResumed;
-		Page.UnknownRockEvent += UnknownRock;
+		Page.UnknownDeviceEvent += UnknownDevice;
 		Page.VersionMismatchEvent += VersionMismatch;
 
 		// The first page goes in with a null current page, so m_pageStack gets its first entry
@@ -397,9 +397,9 @@ public class MainWindowController {
 		}
 	}
 
-	private void UnknownRock() {
+	private void UnknownDevice() {
 		// Unsubscribes at once so the update dialog can appear only once per run.
-		Page.UnknownRockEvent -= UnknownRock;
+		Page.UnknownDeviceEvent -= UnknownDevice;
 		var window = new UpdatePCWindow();
 		window.UpdateButtonClickedEvent += _updatePCWindow_UpdateButtonClickedEvent;
 		window.QuitButtonClickedEvent += _updatePCWindow_QuitButtonClickedEvent;

@@ -29,8 +29,8 @@ public class Page : UserControl {
 	public static event TransferInterruptedHandler TransferInterruptedEvent;
 	public delegate void TransferResumedHandler();
 	public static event TransferResumedHandler TransferResumedEvent;
-	public delegate void UnknownRockHandler();
-	public static event UnknownRockHandler UnknownRockEvent;
+	public delegate void UnknownDeviceHandler();
+	public static event UnknownDeviceHandler UnknownDeviceEvent;
 	public delegate void VersionMismatchHandler();
 	public static event VersionMismatchHandler VersionMismatchEvent;
 
@@ -79,9 +79,9 @@ public class Page : UserControl {
 		}
 	}
 
-	protected void OnUnknownRock() {
-		if (UnknownRockEvent != null) {
-			UnknownRockEvent();
+	protected void OnUnknownDevice() {
+		if (UnknownDeviceEvent != null) {
+			UnknownDeviceEvent();
 		}
 	}
 

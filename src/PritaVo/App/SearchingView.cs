@@ -61,8 +61,8 @@ namespace PritaVo.App
             // Unlike the passcode handlers, these two are removed only when going back, so they
             // keep firing after this page is left forward. Only the autoloader reports a version
             // mismatch.
-            sAutoLoader.AutoLoaderUnknownRockEvent +=
-                new AutoLoaderServer.AutoLoaderUnknownRockHandler(ServerUnknownRock);
+            sAutoLoader.AutoLoaderUnknownDeviceEvent +=
+                new AutoLoaderServer.AutoLoaderUnknownDeviceHandler(ServerUnknownDevice);
             sAutoLoader.AutoLoaderVersionMismatchEvent +=
                 new AutoLoaderServer.AutoLoaderVersionMismatchHandler(ServerVersionMismatch);
 
@@ -85,8 +85,8 @@ namespace PritaVo.App
                 // needed; going back stops them.
                 if (!forward) {
                     sAutoLoader.Stop();
-                    sAutoLoader.AutoLoaderUnknownRockEvent -=
-                        new AutoLoaderServer.AutoLoaderUnknownRockHandler(ServerUnknownRock);
+                    sAutoLoader.AutoLoaderUnknownDeviceEvent -=
+                        new AutoLoaderServer.AutoLoaderUnknownDeviceHandler(ServerUnknownDevice);
                     sAutoLoader.AutoLoaderVersionMismatchEvent -=
                         new AutoLoaderServer.AutoLoaderVersionMismatchHandler(ServerVersionMismatch);
                 }
@@ -103,9 +103,9 @@ namespace PritaVo.App
             OnAutopilotForward();
         }
 
-        private void ServerUnknownRock(object sender) {
+        private void ServerUnknownDevice(object sender) {
             sAutoLoader.Stop();
-            OnUnknownRock();
+            OnUnknownDevice();
         }
 
         private void ServerVersionMismatch(object sender) {
