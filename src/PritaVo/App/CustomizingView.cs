@@ -58,9 +58,9 @@ public class CustomizingView : Page
 
         // Profiling may already be under way or finished, so the current state is shown now rather
         // than on the next event. Null means nothing is being sized, which is treated as complete.
-        var str = SystemProfiler.CurrentlyPopulatingComponentDescription();
-        if (str != null)
-            SizingComponentEvent(str);
+        var componentDescription = SystemProfiler.CurrentlyPopulatingComponentDescription();
+        if (componentDescription != null)
+            SizingComponentEvent(componentDescription);
         else
             SystemProfileInitialized();
     }
@@ -92,24 +92,24 @@ public class CustomizingView : Page
 
     private void SizingComponentEvent(string localizedName)
     {
-        var str = string.Format(Localizable.SIZING_X, localizedName);
+        var waitingText = string.Format(Localizable.SIZING_X, localizedName);
 
         // Profiler events can arrive on worker threads, and label changes must happen on the UI
         // thread.
         if (waitingLabel.InvokeRequired)
-            waitingLabel.Invoke(new SetMessageDelegate(SetMessageMain), null, str);
+            waitingLabel.Invoke(new SetMessageDelegate(SetMessageMain), null, waitingText);
         else
-            SetMessageMain(null, str);
+            SetMessageMain(null, waitingText);
     }
 
     private void SystemProfileInitialized()
     {
-        var str1 = Localizable.READY_TO_MIGRATE;
-        var str2 = "";
+        var messageText = Localizable.READY_TO_MIGRATE;
+        var waitingText = "";
         if (waitingLabel.InvokeRequired)
-            waitingLabel.Invoke(new SetMessageDelegate(SetMessageMain), str1, str2);
+            waitingLabel.Invoke(new SetMessageDelegate(SetMessageMain), messageText, waitingText);
         else
-            SetMessageMain(str1, str2);
+            SetMessageMain(messageText, waitingText);
     }
 
     /// <summary>

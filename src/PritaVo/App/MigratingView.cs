@@ -161,7 +161,7 @@ namespace PritaVo.App
                 // Zero or a negative value keeps the previous time text.
                 if (minutesRemaining > 0)
                 {
-                    this.TimeRemainingLabel.Text = TimeRemainingStringFromSeconds(minutesRemaining);
+                    this.TimeRemainingLabel.Text = TimeRemainingStringFromMinutes(minutesRemaining);
                 }
             }
         }
@@ -170,7 +170,7 @@ namespace PritaVo.App
         /// The argument counts minutes. 125 gives 2 hours and 5 minutes, 60 gives 1 hour and 0
         /// minutes, and both 1 and 0 give the one-minute text.
         /// </summary>
-        private string TimeRemainingStringFromSeconds(long minutesRemaining)
+        private string TimeRemainingStringFromMinutes(long minutesRemaining)
 		{
 			long hoursFormatted = minutesRemaining / 60;
 			long minutesFormatted = minutesRemaining % 60;

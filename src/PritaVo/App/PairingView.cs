@@ -37,20 +37,20 @@ namespace PritaVo.App
         public void SetPasscode(string passcode)
         {
 			_currentPasscode = passcode;
-            string p = passcode;
+            string spacedPasscode = passcode;
             for (int i = passcode.Length -1; i >= 0; i--)
-                p = p.Insert(i, " ");
+                spacedPasscode = spacedPasscode.Insert(i, " ");
 
             // Callers may be off the UI thread, so the label is set through Invoke.
             if (this.passcodeLabel.InvokeRequired)
             {
                 this.passcodeLabel.Invoke(
                     new SetPasscodeDelegate(SetPasscodeMain),
-                    p);
+                    spacedPasscode);
             }
             else
             {
-                SetPasscodeMain(p);
+                SetPasscodeMain(spacedPasscode);
             }
 		}
 
