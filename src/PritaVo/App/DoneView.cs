@@ -67,7 +67,7 @@ using Localizable = PritaVo.App.Resources.Localizable;
             {
                 // Results may be delivered from worker threads.
                 if (this.messageLabel.InvokeRequired)
-                    this.messageLabel.Invoke(new DoneView.SetMessageDelegate(this.SetMessageMain), (object)message);
+                    this.messageLabel.Invoke(new SetMessageDelegate(this.SetMessageMain), message);
                 else
                     this.SetMessageMain(message);
             }

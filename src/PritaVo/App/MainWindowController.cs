@@ -201,13 +201,13 @@ public class MainWindowController {
 
 	public void GoForward(object sender, EventArgs e) {
 		Logging.Log("Navigating forward to next pane...");
-		Page currentPage = (Page)m_pageStack[m_currentPageIndex];
+		Page currentPage = m_pageStack[m_currentPageIndex];
 		// Forward steps follow the NextPage chain, not the stack, so pages can be reached that
 		// were never shown. Pages that report SkipPage are passed over.
-		Page pageToShow = (Page)(m_pageStack[m_currentPageIndex]).NextPage();
+		Page pageToShow = m_pageStack[m_currentPageIndex].NextPage();
 
 		while (pageToShow != null && pageToShow.SkipPage()) {
-			pageToShow = (Page)pageToShow.NextPage();
+			pageToShow = pageToShow.NextPage();
 		}
 		// Running off the end of the chain exits the application.
 		if (pageToShow == null) {
