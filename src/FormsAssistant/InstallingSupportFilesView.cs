@@ -17,7 +17,7 @@ namespace FormsAssistant {
 		private delegate void UpdateDelegate(double percentComplete);
 
 		private bool installFailed;
-		private bool alreadInstalled;
+		private bool alreadyInstalled;
 
 		private System.ComponentModel.IContainer components;
 		public System.Windows.Forms.Label installingLabel;
@@ -172,13 +172,13 @@ namespace FormsAssistant {
 
 		private void InstallSucceeded() {
 			// Makes SkipPage return true, so returning to this page skips it.
-			alreadInstalled = true;
+			alreadyInstalled = true;
 			OnAutopilotForward();
 		}
 		#endregion
 		
 		public override bool SkipPage() {
-			if (alreadInstalled) return true;
+			if (alreadyInstalled) return true;
 			return false;
 		}
 

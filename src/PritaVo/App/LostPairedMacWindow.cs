@@ -4,7 +4,8 @@ using System.Windows.Forms;
 using PritaVo.App.Properties;
 
 namespace PritaVo.App
-{    public class LostPairedMacWindow : Form
+{
+    public class LostPairedMacWindow : Form
     {
         private IContainer components;
         private PictureBox pictureBox;
