@@ -79,6 +79,22 @@ public class AppTests : IAlertService
         Directory.Delete(output, true);
     }
 
+    [Fact]
+    public void QuitInTheVersionDialogTakesTheWindowThroughItsClosing()
+    {
+        TestHome.Fill();
+        using var app = new AppWindow();
+        app.WaitFor<WelcomeView>();
+        app.Click("forwardButton");
+        app.WaitFor<AnalyticsOptInView>();
+        app.Click("forwardButton");
+        app.WaitFor<SearchingView>();
+        Assert.Equal(2, MacPeer.Program.Main(new[] { "127.0.0.1", ConfigurationManager.AppSettings["AutoLoaderPort"], Path.GetTempPath(), "--protocol", "0" }));
+
+        app.ClickInDialog<VersionMismatchWindow>("quitButton");
+        Assert.True(app.Ends(TimeSpan.FromSeconds(10)));
+    }
+
     [Theory]
     [InlineData("auxiliaryButton", true)]
     [InlineData("forwardButton", false)]

@@ -69,18 +69,46 @@ internal sealed class AppWindow : IDisposable
     });
 
     /// <summary>
-    /// Closes the window without the exit a connected run takes, and forgets the subscriptions of
-    /// the controller and the pages to static events so that the next window starts afresh.
+    /// Clicks a button of the dialog of this type once the dialog shows. The click comes from a
+    /// timer's message in the dialog's loop, as a mouse click does, not from inside an Invoke.
+    /// </summary>
+    public void ClickInDialog<TDialog>(string button) where TDialog : Form
+    {
+        for (var waited = 0; waited < 200 && !Run(() => Application.OpenForms.OfType<TDialog>().Any(dialog => dialog.Visible)); waited++)
+            Thread.Sleep(100);
+        Run(() =>
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 1 };
+            timer.Tick += (sender, e) =>
+            {
+                timer.Dispose();
+                ((Button)Application.OpenForms.OfType<TDialog>().First().Controls.Find(button, true)[0]).PerformClick();
+            };
+            timer.Start();
+            return 0;
+        });
+    }
+
+    /// <summary>Whether Application.Run returns on the window's thread within this time.</summary>
+    public bool Ends(TimeSpan timeout) => _thread.Join(timeout);
+
+    /// <summary>
+    /// Closes the window, if it is still open, without the exit a connected run takes, and forgets
+    /// the subscriptions of the controller and the pages to static events so that the next window
+    /// starts afresh.
     /// </summary>
     public void Dispose()
     {
         Page.sAutoLoader?.Stop();
         Page.sAutoLoader = null;
-        Run(() =>
+        if (_window.IsHandleCreated)
         {
-            _window.Close();
-            return 0;
-        });
+            Run(() =>
+            {
+                _window.Close();
+                return 0;
+            });
+        }
         _thread.Join(TimeSpan.FromSeconds(10));
         foreach (var field in typeof(Page).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
             .Concat(typeof(SystemProfiler).GetFields(BindingFlags.NonPublic | BindingFlags.Static)))

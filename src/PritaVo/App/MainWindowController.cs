@@ -135,7 +135,7 @@ public class MainWindowController {
 	/// <summary>
 	/// Closing is cancelled while a modal dialog is up, when the current page refuses to quit, or
 	/// when a quit warning is shown. In the last case the warning's Quit button clears
-	/// m_shouldWarnOnQuit and closes again.
+	/// m_shouldWarnOnQuit, and the window closes again once that dialog has ended.
 	/// </summary>
 	private void MainWindowClosing(object sender, FormClosingEventArgs e) {
 		if (m_modalForm != null) {
@@ -435,6 +435,11 @@ public class MainWindowController {
 
 	private void ShowModalDialogOnWindow(MainWindow window, Form modalDialog) {
 		window.ShowModalDialog(modalDialog);
+		// A dialog's Quit closes the window only now that the dialog's loop has ended: Mono
+		// ignores a close of the owner while the dialog is up.
+		if (!m_shouldWarnOnQuit) {
+			window.BeginInvoke(new MethodInvoker(window.Close));
+		}
 	}
 
 	/// <summary>
@@ -457,10 +462,9 @@ public class MainWindowController {
 		sender.QuitButtonClickedEvent -= _updatePCWindow_QuitButtonClickedEvent;
 		sender.Close();
 		LoadUpdatePage();
-		// The warning is turned off before Close so the quit warning does not appear on top of a
-		// choice to quit already made.
+		// The warning is turned off, so the window closes once this dialog has ended and the quit
+		// warning does not appear on top of a choice to quit already made.
 		m_shouldWarnOnQuit = false;
-		m_window.Close();
 	}
 
 	private void _updatePCWindow_QuitButtonClickedEvent(UpdatePCWindow sender) {
@@ -469,7 +473,6 @@ public class MainWindowController {
 		sender.QuitButtonClickedEvent -= _updatePCWindow_QuitButtonClickedEvent;
 		sender.Close();
 		m_shouldWarnOnQuit = false;
-		m_window.Close();
 	}
 
 	private void _versionMismatchWindow_QuitButtonClickedEvent(VersionMismatchWindow sender) {
@@ -477,7 +480,6 @@ public class MainWindowController {
 		sender.QuitButtonClickedEvent -= _versionMismatchWindow_QuitButtonClickedEvent;
 		sender.Close();
 		m_shouldWarnOnQuit = false;
-		m_window.Close();
 	}
 
 	private void _lostPairedMacWindow_OKButtonClickedEvent(LostPairedMacWindow sender) {
@@ -499,7 +501,6 @@ public class MainWindowController {
 		m_modalForm = null;
 		sender.Close();
 		m_shouldWarnOnQuit = false;
-		m_window.Close();
 	}
 
 	private void _warnOnQuitWindow_ResumeButtonClickedEvent(WarnOnQuitWindow sender) {
